@@ -204,7 +204,7 @@ namespace ZalbeDor
       }
       set
       {
-        this.UpdateValue<int>(ref this.autoBackUp, value);
+        this.UpdateValue(ref this.autoBackUp, value);
       }
     }
 
@@ -217,7 +217,7 @@ namespace ZalbeDor
       }
       set
       {
-        this.UpdateValue<bool>(ref this.automaticallyLoadTutorial, value);
+        this.UpdateValue(ref this.automaticallyLoadTutorial, value);
       }
     }
 

@@ -106,10 +106,12 @@ namespace ZalbeDor
 		{
 			BaseModel baseModel = null;
 
-            // Serialize the saved document as an object
+            // Serialize the saved document as an object. Mono's BinaryFormatter leaves a field
+            // that an older file lacks at its default instead of throwing, so the version-supporting
+            // formatter reads every file.
             try
             {
-                BinaryFormatter f = new BinaryFormatter();
+                IFormatter f = new VersionSupportingBinaryFormatter();
                 baseModel = (BaseModel)f.Deserialize(stream);
             }
             catch (SerializationException)

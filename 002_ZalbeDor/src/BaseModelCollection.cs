@@ -215,7 +215,7 @@ namespace ZalbeDor
 
 		void IList.Insert(int index, object value)
 		{
-			AddCollectionChange(CollectionChange.ActionEnum.Add, index, value);
+			AddCollectionChange(CollectionChange.ActionEnum.Insert, index, value);
 
 			baseModels.Insert (index, value);
 

@@ -16,6 +16,10 @@ namespace ZalbeDor
         /// <summary>
         /// The Workspace is being prepared for deployment (i.e. to allow for testing of the final software in the target environment).
         /// </summary>
-        Specify
+        Specify,
+        /// <summary>
+        /// No single mode: a widget's state before its first mode is set.
+        /// </summary>
+        All
     };
 }

@@ -5,9 +5,6 @@ using System.Drawing;
 using ZalbeDor;
 using ZalbeDor.Change;
 using IxteTor.Change;
-using IxteTor.Serialization;
-using IxteTor.Validation;
-using IxteTor.Tools;
 
 
 namespace ZalbeDor
@@ -25,6 +22,22 @@ namespace ZalbeDor
         private bool useImage;
         private Image image;
         private string basedOn;
+
+        /// <summary>
+        /// A white 320 x 240 screen without picture or parent; ScreenModel gives it its name.
+        /// </summary>
+        public ScreenPropertiesModel()
+            : base( "ScreenProperties" )
+        {
+            using ( IgnoringChangeManager icm = new IgnoringChangeManager( ChangeHistory.Instance ) )
+            {
+                backgroundColor = Color.White;
+                screenSize = new Size( 320, 240 );
+                useImage = false;
+                image = null;
+                basedOn = ScreenModel.NoScreenName;
+            }
+        }
 
         protected ScreenPropertiesModel( ScreenPropertiesModel screenPropertiesModel )
             : base( screenPropertiesModel )

@@ -3,9 +3,6 @@ using System.Xml.Serialization;
 using ZalbeDor;
 using ZalbeDor.Change;
 using IxteTor.Change;
-using IxteTor.Serialization;
-using IxteTor.Validation;
-using IxteTor.Tools;
 
 namespace ZalbeDor
 {

@@ -31,7 +31,7 @@ namespace ZalbeDor.Widget
 		{
 			// Assignments in this block go through an ignoring change manager, so they are not
 			// recorded in the change history.
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				// Clone returns object, so "as Image" gives null if the clone is not an Image.
 				this.image = imageWidgetModel.image == null ? null : imageWidgetModel.image.Clone() as Image;
@@ -44,7 +44,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public ImageWidgetModel(Image image) : base("Image")
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.image = image;
 				this.Size = new Size(50, 50);

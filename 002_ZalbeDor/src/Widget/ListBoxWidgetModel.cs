@@ -14,7 +14,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public ListBoxWidgetModel() : base("Listbox")
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.Size = new System.Drawing.Size(50, 50);
 			}

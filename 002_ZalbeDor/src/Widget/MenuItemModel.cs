@@ -17,7 +17,7 @@ namespace ZalbeDor.Widget
 		protected MenuItemModel(MenuItemModel MenuItemModel) :
 			base(MenuItemModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				// The child collection is cloned rather than shared, so editing the copy's
 				// sub-menu leaves the source alone.
@@ -34,7 +34,7 @@ namespace ZalbeDor.Widget
 		
 		public MenuItemModel(string name) : base(name)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.menuItems = new MenuItemModelCollection();
 				AddAllWatches();

@@ -25,7 +25,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		protected MenuWidgetModel(MenuWidgetModel menuWidgetModel) : base (menuWidgetModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.menuItems = menuWidgetModel.menuItems.Clone() as MenuItemModelCollection;
 				this.orientation = menuWidgetModel.orientation;
@@ -44,7 +44,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public MenuWidgetModel() : base("Menu")
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.Size = new Size(100, 10);
 				this.orientation = OrientationEnum.Horizontal;

@@ -20,7 +20,7 @@ namespace ZalbeDor.Widget
 
 		public RadioWidgetModel(string name) : base(name)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.Size = new System.Drawing.Size(30, 10);
 				this.group = groupDefault;
@@ -29,7 +29,7 @@ namespace ZalbeDor.Widget
 
 		protected RadioWidgetModel(RadioWidgetModel radioWidgetModel) : base (radioWidgetModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.group = radioWidgetModel.group;
 			}

@@ -15,7 +15,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public RectangleWidgetModel() : base("Rectangle")
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.Size = new System.Drawing.Size(60, 20);
 				this.transparent = false;

@@ -21,7 +21,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		protected TabWidgetModel(string name) : base (name)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.font = new Font("Arial", 10);
 				this.Size = new Size(100, 50);
@@ -53,7 +53,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		protected TabWidgetModel(TabWidgetModel tabWidgetModel) : base (tabWidgetModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.tabItems = tabWidgetModel.tabItems.Clone() as TabItemModelCollection;
 				this.frameColor = tabWidgetModel.frameColor;
@@ -193,7 +193,7 @@ namespace ZalbeDor.Widget
 			}
 			set
 			{
-				this.UpdateValue("multiLine", ref this.multiLine, value);
+				this.UpdateValue("MultiLine", ref this.multiLine, value);
 			}
 		}
 		

@@ -14,7 +14,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public TextAreaWidgetModel() : base("Textarea")
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				Multiline = true;
 				this.Size = new System.Drawing.Size(50, 50);

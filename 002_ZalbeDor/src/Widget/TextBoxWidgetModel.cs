@@ -17,7 +17,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public TextBoxWidgetModel(string name) : base(name)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.Size = new System.Drawing.Size (30, 10);
 				this.multiline = false;
@@ -35,7 +35,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		protected TextBoxWidgetModel(TextBoxWidgetModel textBoxWidgetModel) : base(textBoxWidgetModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.multiline = textBoxWidgetModel.multiline;
 				this.enabled = textBoxWidgetModel.enabled;            

@@ -21,7 +21,7 @@ namespace ZalbeDor.Widget
 		protected TreeItemModel(TreeItemModel treeItemModel) :
 			base(treeItemModel)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				// The child collection is cloned, so the copied node owns its own subtree.
 				this.treeItems = treeItemModel.treeItems.Clone() as TreeItemModelCollection;
@@ -41,7 +41,7 @@ namespace ZalbeDor.Widget
 		/// </summary>
 		public TreeItemModel(string name) : base(name)
 		{
-			using (new Change.IgnoringChangeManager(Change.ChangeHistory.Instance))
+			using (new IxteTor.Change.IgnoringChangeManager(IxteTor.Change.ChangeHistory.Instance))
 			{
 				this.treeItems = new TreeItemModelCollection();
 				this.expandChildren = true;

@@ -86,7 +86,7 @@ namespace ZalbeDor.Widget
         // Numbers run from 1 in list order over footnoted widgets only, so with widgets A
         // (footnote), B (none), C (footnote), A gets 1 and C gets 2.
         int num = 1;
-        using (SuspendManager suspendManager = new SuspendManager((object) this))
+        using (SuspendManager suspendManager = new SuspendManager(this))
         {
           foreach (WidgetModel widgetModel in (IEnumerable) this)
           {
