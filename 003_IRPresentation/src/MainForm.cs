@@ -87,9 +87,9 @@ namespace IRPresentation
             SecurityManager sm = securityManager;
             if (sm.IsAuthorized)
             {
-                // Authorized installs with serial type No still go through trial counting; other
+                // Authorized installs with a trial serial type still go through trial counting; other
                 // serial types skip it.
-                if (sm.SerialType == SerialType.No)
+                if (sm.SerialType == SerialNumber.SerialType.Trial)
                 {
                     CheckUseCounter();
                 }

@@ -14,7 +14,14 @@ namespace IxteTor
 	{
 	    try
 	    {
-		return Clipboard.GetDataObject();
+		IDataObject dataObject = Clipboard.GetDataObject();
+		// Mono's clipboard keeps text but drops the program's own objects, leaving it empty;
+		// while it stays empty, the objects the program put there last are still on it.
+		if (ownDataObject != null && (dataObject == null || dataObject.GetFormats().Length == 0))
+		{
+		    return ownDataObject;
+		}
+		return dataObject;
 	    }
 	    catch
 	    {
@@ -27,14 +34,16 @@ namespace IxteTor
 	/// </summary>
 	public static void SetDataObject(object data)
 	{
-	    // If has error, might be clipboard locked
-	    Clipboard.SetDataObject(data);
+	    SetDataObject(data, false);
 	}
 
 	public static void SetDataObject(object data, bool copy)
 	{
 	    // If has error, might be clipboard locked
+	    ownDataObject = new DataObject(data);
 	    Clipboard.SetDataObject(data, copy);
 	}
+
+	private static IDataObject ownDataObject;
     }
 }

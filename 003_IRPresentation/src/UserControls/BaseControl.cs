@@ -82,7 +82,7 @@ namespace IRPresentation.UserControls {
             return models;
         }
         /// <summary>
-        /// True for Design and Edit on a current ScreenModel; false when there is no model or the
+        /// True for Design and Simulate on a current ScreenModel; false when there is no model or the
         /// current model is not a screen.
         /// </summary>
         protected bool IsGuiViewActive() {
@@ -91,13 +91,13 @@ namespace IRPresentation.UserControls {
                 ScreenModel screenModel = this.ProjectModel.CurrentModel as ScreenModel;
                 if (screenModel != null) {
                     isGuiViewActive = (screenModel.Interaction == InteractionEnum.Design ||
-                        screenModel.Interaction == InteractionEnum.Edit);
+                        screenModel.Interaction == InteractionEnum.Simulate);
                 }
             }
             return isGuiViewActive;
         }
         /// <summary>
-        /// Narrower than IsGuiViewActive: Edit alone does not count.
+        /// Narrower than IsGuiViewActive: Simulate alone does not count.
         /// </summary>
         protected bool IsDesignViewActive() {
             bool isDesignViewActive = false;

@@ -6,7 +6,6 @@ using SubSystems.TE;
 using IxteTor;
 
 using IRPresentation.CommandManagement;
-using IRPresentation.ReportHandlers;
 using ZalbeDor;
 
 namespace IRPresentation.UserControls

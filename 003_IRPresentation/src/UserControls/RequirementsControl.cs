@@ -11,6 +11,7 @@ using ZalbeDor;
 using CommandManagement;
 using IRPresentation.CommandManagement;
 using IRPresentation.Dialog;
+using LabelEditEventArgs = Crownwood.DotNetMagic.Controls.LabelEditEventArgs;
 namespace IRPresentation.UserControls
 {
 	/// <summary>

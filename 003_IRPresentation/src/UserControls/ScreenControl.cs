@@ -7,8 +7,6 @@ using System.Windows.Forms;
 
 using ZalbeDor;
 using IxteTor;
-using IRPresentation.Forms;
-using IRPresentation.Dialogs;
 using IRPresentation.Widget;
 using IRPresentation.CommandManagement;
 

@@ -3,7 +3,6 @@ using ZalbeDor;
 using ZalbeDor.Widget;
 using ZalbeDor.Field;
 using IxteTor;
-using IRPresentation.Forms;
 using MindFusion.FlowChartX;
 
 namespace IRPresentation.UserControls

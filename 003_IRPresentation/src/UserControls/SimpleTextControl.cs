@@ -5,8 +5,6 @@ using System.Windows.Forms;
 
 using ZalbeDor;
 using IxteTor;
-using IRPresentation.Forms;
-using IRPresentation.Dialogs;
 
 #endregion
 

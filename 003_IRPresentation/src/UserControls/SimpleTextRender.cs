@@ -1,6 +1,5 @@
 using ZalbeDor;
 using IxteTor;
-using IRPresentation.Forms;
 using System.Windows.Forms;
 
 namespace IRPresentation.UserControls

@@ -1,7 +1,7 @@
 using System.Drawing;
 
 using ZalbeDor;
-using IRPresentation.Forms;
+using ZalbeDor.Widget;
 using IRPresentation.Widget;
 using IRPresentation.CommandManagement;
 

@@ -7,11 +7,11 @@ using IRPresentation.CommandManagement;
 using IRPresentation.Dialog;
 using IRPresentation.Widget;
 using IxteTor;
-using ZalbeDor.Audio;
 using ZalbeDor;
 using IxteTor.Change;
 using CommandManagement;
 using Crownwood.DotNetMagic.Controls;
+using LabelEditEventArgs = Crownwood.DotNetMagic.Controls.LabelEditEventArgs;
 
 namespace IRPresentation.UserControls
 {

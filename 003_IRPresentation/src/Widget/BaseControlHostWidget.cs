@@ -7,6 +7,7 @@ using FarPoint.Win.Spread;
 using ZalbeDor;
 using ZalbeDor.Widget;
 using IxteTor;
+using SolidBrush = System.Drawing.SolidBrush;
 
 namespace IRPresentation.Widget
 {
@@ -136,12 +137,12 @@ namespace IRPresentation.Widget
 			ControlHost controlHost = ChartObject as ControlHost;
 
 			// The picture-or-live decision reads the host control before the base adjustment, and
-			// the choice below swaps between the two states. client_interactive shows the live
+			// the choice below swaps between the two states. Simulate shows the live
 			// control; every other mode shows a picture with KeepTogether mouse handling.
 			base.AdjustForInteractionMode();
 			HostMouseAction hostMouseAction;
 			bool pictureBoxLoaded = controlHost.Control is PictureBox;
-			if (Interaction == InteractionEnum.client_interactive)
+			if (Interaction == InteractionEnum.Simulate)
 			{
 				if (pictureBoxLoaded)
 				{
@@ -303,7 +304,7 @@ namespace IRPresentation.Widget
 		{
 			base.RefreshFromModel();
 			ControlHost controlHost = ChartObject as ControlHost;			
-			if (Interaction == InteractionEnum.client_interactive)
+			if (Interaction == InteractionEnum.Simulate)
 			{
 				this.SafeLoadRealControl(controlHost,false);
 				controlHost.CtrlMouseAction = HostMouseAction.Nothing;

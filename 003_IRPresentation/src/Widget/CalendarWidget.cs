@@ -74,7 +74,7 @@ namespace IRPresentation.Widget
 		{
 			this.calendarWidgetModel.SelectedDate = e.Start;
 			// Navigation happens only on a user change outside design mode.
-			if (!IsRealControlLoading && this.Interaction != InteractionEnum.design)
+			if (!IsRealControlLoading && this.Interaction != InteractionEnum.Design)
 			{
 				this.calendarWidgetModel.SetCurrentScreenToJumpTo();
 			}

@@ -8,6 +8,8 @@ using FarPoint.Win;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.Model;
 using FarPoint.Win.Spread.CellType;
+using ColumnWidthChangedEventArgs = FarPoint.Win.Spread.ColumnWidthChangedEventArgs;
+using ColumnWidthChangedEventHandler = FarPoint.Win.Spread.ColumnWidthChangedEventHandler;
 
 namespace IRPresentation.Widget
 {
@@ -262,15 +264,15 @@ namespace IRPresentation.Widget
                     // Puts the text under any picture on a button.
                     columnButton.TextAlign = ButtonTextAlign.TextBottomPictureTop;
                     return columnButton;
-                case GridColumnModel.ColumnType.CheckBox:
+                case GridColumnModel.ColumnType.Checkbox:
                     CheckBoxCellType columnCheckBox = new CheckBoxCellType();
                     columnCheckBox.Caption = columnModel.Text;
                     return columnCheckBox;
-                case GridColumnModel.ColumnType.Combo:
+                case GridColumnModel.ColumnType.Combobox:
                     ComboBoxCellType columnCombo = new ComboBoxCellType();
                     columnCombo.Items = columnModel.Items;
                     return columnCombo;
-                case GridColumnModel.ColumnType.HorizontalRadio:
+                case GridColumnModel.ColumnType.HorizontalRadiobutton:
                     MultiOptionCellType columnRadio = new MultiOptionCellType();
                     columnRadio.Orientation = RadioOrientation.Horizontal;
                     columnRadio.Items = columnModel.Items;
@@ -306,7 +308,7 @@ namespace IRPresentation.Widget
                         columnText.WordWrap = false;
                     }
                     return columnText;
-                case GridColumnModel.ColumnType.VerticalRadio:
+                case GridColumnModel.ColumnType.VerticalRadiobutton:
                     MultiOptionCellType verticalColumnRadio = new MultiOptionCellType();
                     verticalColumnRadio.Orientation = RadioOrientation.Vertical;
                     verticalColumnRadio.Items = columnModel.Items;                    
@@ -326,11 +328,11 @@ namespace IRPresentation.Widget
         {
             switch (columnModel.HorizontalAlignment)
             {
-                case GridColumnModel.HorizontalTextAlignment.LEFT:
+                case GridColumnModel.HorizontalTextAlignment.Left:
                     return CellHorizontalAlignment.Left;
-                case GridColumnModel.HorizontalTextAlignment.RIGHT:
+                case GridColumnModel.HorizontalTextAlignment.Right:
                     return CellHorizontalAlignment.Right;
-                case GridColumnModel.HorizontalTextAlignment.CENTER:
+                case GridColumnModel.HorizontalTextAlignment.Center:
                     return CellHorizontalAlignment.Center;
             }
 
@@ -347,11 +349,11 @@ namespace IRPresentation.Widget
         {
             switch (columnModel.VerticalAlignment)
             {
-                case GridColumnModel.VerticalTextAlignment.BOTTOM:
+                case GridColumnModel.VerticalTextAlignment.Bottom:
                     return CellVerticalAlignment.Bottom;
-                case GridColumnModel.VerticalTextAlignment.MIDDLE:
+                case GridColumnModel.VerticalTextAlignment.Middle:
                     return CellVerticalAlignment.Center;
-                case GridColumnModel.VerticalTextAlignment.TOP:
+                case GridColumnModel.VerticalTextAlignment.Top:
                     return CellVerticalAlignment.Top;
             }
 
@@ -399,7 +401,7 @@ namespace IRPresentation.Widget
             float verticalRadioButtonRowHeight = 1;
             foreach (GridColumnModel model in gridWidgetModel.Columns)
             {
-                if (model.Type == GridColumnModel.ColumnType.VerticalRadio && model.Multiline)
+                if (model.Type == GridColumnModel.ColumnType.VerticalRadiobutton && model.Multiline)
                 {
                     // Only multiline vertical radio columns count, and when there are several the
                     // last one wins, not the tallest.
@@ -573,9 +575,9 @@ namespace IRPresentation.Widget
         private void fpSpread_CellClick(object sender, CellClickEventArgs e)
         {
             GridColumnModel columnModel = gridWidgetModel.Columns[e.Column];
-            // Clicks only lead to a screen jump for operators; in design mode they do nothing
+            // Clicks only lead to a screen jump in Simulate; in design mode they do nothing
             // here.
-            if (Interaction == InteractionEnum.Operator)
+            if (Interaction == InteractionEnum.Simulate)
             {
                 // Image and hyperlink cells jump on a single click; buttons and combos jump
                 // through fpSpread_ButtonClicked.
@@ -596,7 +598,7 @@ namespace IRPresentation.Widget
             GridColumnModel columnModel = gridWidgetModel.Columns[e.Column];
             // Any editor notification in a column that is not plain text starts the jump,
             // including combo selection changes.
-            if (Interaction == InteractionEnum.Operator && columnModel.Type != GridColumnModel.ColumnType.Text)
+            if (Interaction == InteractionEnum.Simulate && columnModel.Type != GridColumnModel.ColumnType.Text)
             {
                 columnModel.SetCurrentScreenToJumpTo();
             }

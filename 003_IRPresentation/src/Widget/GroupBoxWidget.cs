@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using MindFusion.FlowChartX;
+using Pen = System.Drawing.Pen;
+using SolidBrush = System.Drawing.SolidBrush;
 using ZalbeDor.Widget;
 
 namespace IRPresentation.Widget

@@ -214,7 +214,7 @@ namespace IRPresentation.Widget
 		private void flowChart_BoxClicked(object sender, BoxMouseArgs e)
 		{
 			// Only reacts in run mode and only for this widget's own box.
-			if (menuWidgetModel.MenuItems.Count > 0 && ChartObject == e.Box && this.Interaction == InteractionEnum.ClickToRun)
+			if (menuWidgetModel.MenuItems.Count > 0 && ChartObject == e.Box && this.Interaction == InteractionEnum.Simulate)
 			{
 				int menuItemIndex = 0;
 				foreach (Drawing.RectangleF rect in menuItemRects)

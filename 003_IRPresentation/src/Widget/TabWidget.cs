@@ -3,6 +3,8 @@ using ZalbeDor;
 using MindFusion.FlowChartX;
 using System.Drawing;
 using System.Collections;
+using Pen = System.Drawing.Pen;
+using SolidBrush = System.Drawing.SolidBrush;
 
 namespace IRPresentation.Widget
 {
@@ -325,7 +327,7 @@ namespace IRPresentation.Widget
 		private void flowChart_BoxClicked(object sender, BoxMouseArgs e)
 		{
 			if (tabWidgetModel.TabItems.Count > 0 && ChartObject == e.Box &&
-				Interaction == InteractionEnum.ClickToRun)
+				Interaction == InteractionEnum.Simulate)
 			{
 				// Drawn rectangles begin at the focused tab, so matching starts at its 0-based
 				// index.

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
 using IxteTor;
-using ZalbeDor.Storyboard;
 using MindFusion.FlowChartX;
 using ZalbeDor;
 using ZalbeDor.Widget;
