@@ -1,0 +1,164 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CommandManagement;
+using IRPresentation.UserControls;
+using IRPresentation.Widget;
+using IxteTor.Change;
+using Xunit;
+using ZalbeDor;
+using ZalbeDor.Widget;
+
+namespace Tests
+{
+    public class ScreenTests
+    {
+        private static WidgetFactory widgetFactory;
+
+        internal static WidgetFactory Factory
+        {
+            get
+            {
+                if (widgetFactory == null)
+                {
+                    widgetFactory = new WidgetFactory();
+                }
+                return widgetFactory;
+            }
+        }
+
+        private class DesignView : DesignFlowControl
+        {
+            public DesignView(ScreenModel screen, ApplicationSettings settings)
+                : base(screen, settings, Factory, Ui.GuiBuilder)
+            {
+            }
+
+            public MyFlowChart Chart
+            {
+                get { return flowChart; }
+            }
+        }
+
+        internal static void Raise(Control control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            Application.DoEvents();
+        }
+
+        private static void Run(string commandName)
+        {
+            CommandManager.Instance.UpdateCommands();
+            Command command = CommandManager.Instance.Commands[commandName];
+            Assert.True(command.Enabled, commandName + " is disabled");
+            command.Execute();
+            Application.DoEvents();
+        }
+
+        private static ScreenModel ScreenOf(ProjectModel project)
+        {
+            ScreenModel screen = (ScreenModel)((GroupModel)project[1])[0];
+            project.CurrentModel = screen;
+            return screen;
+        }
+
+        [Fact]
+        public void AWidgetDroppedOnTheDesignViewIsAddedAtTheDropPoint()
+        {
+            ScreenModel screen = ScreenOf(Ui.Project());
+            DesignView view = new DesignView(screen, new ApplicationSettings());
+            Form form = Ui.Show(view);
+            WidgetModelCollection dragged = new WidgetModelCollection();
+            dragged.Add(new ButtonWidgetModel());
+            Crownwood.DotNetMagic.Controls.Node node = new Crownwood.DotNetMagic.Controls.Node("Button");
+            node.Tag = dragged;
+            Point dropPoint = view.Chart.PointToScreen(new Point(41, 53));
+
+            Raise(view.Chart, "OnDragDrop", new DragEventArgs(new DataObject(node), 0, dropPoint.X, dropPoint.Y,
+                DragDropEffects.Copy, DragDropEffects.Copy));
+
+            WidgetModel dropped = screen.WidgetModels.Cast<WidgetModel>().Single();
+            Assert.NotSame(dragged[0], dropped);
+            PointF expected = view.Chart.AlignPointToGrid(view.Chart.ClientToDoc(new Point(41, 53)));
+            Assert.Equal(Point.Round(expected), dropped.Location);
+            Assert.Same(dropped, screen.CurrentWidgetModels[0]);
+            Assert.Single(view.Chart.Controls.OfType<Control>(), c => c.Bounds.Location == view.Chart.DocToClient(expected));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void FormatCommandsWorkOnTheSelectedWidgetsAndCanBeUndone()
+        {
+            ScreenModel screen = ScreenOf(Ui.Project());
+            ButtonWidgetModel first = ModelTests.Button(20, 20, 40, 20);
+            ButtonWidgetModel second = ModelTests.Button(100, 80, 40, 20);
+            screen.WidgetModels.Add(first);
+            screen.WidgetModels.Add(second);
+            ApplicationSettings settings = new ApplicationSettings();
+            DesignView view = new DesignView(screen, settings);
+            Form form = Ui.Show(view);
+            view.Chart.Focus();
+            Application.DoEvents();
+            ChangeHistory.Instance.Clear();
+            screen.CurrentWidgetModels.Add(first);
+            screen.CurrentWidgetModels.Add(second);
+            Application.DoEvents();
+
+            Run("AlignLefts");
+            Assert.Equal(first.Location.X, second.Location.X);
+            Assert.Equal(20, second.Location.X);
+            ChangeHistory.Instance.Undo();
+            Assert.Equal(100, second.Location.X);
+
+            Run("AddCustomWidget");
+            WidgetModelCollection custom = (WidgetModelCollection)settings.CustomWidgets[0];
+            Assert.Equal("Custom 1", custom.Name);
+            Assert.Equal(2, custom.Count);
+            Assert.NotSame(first, custom[0]);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void TheDeleteKeyRemovesTheSelectedWidget()
+        {
+            ScreenModel screen = ScreenOf(Ui.Project());
+            LabelWidgetModel label = new LabelWidgetModel();
+            label.Location = new Point(30, 30);
+            ButtonWidgetModel button = ModelTests.Button(100, 80, 40, 20);
+            screen.WidgetModels.Add(label);
+            screen.WidgetModels.Add(button);
+            DesignView view = new DesignView(screen, new ApplicationSettings());
+            Form form = Ui.Show(view);
+            view.Chart.Focus();
+            screen.CurrentWidgetModels.Add(label);
+            Application.DoEvents();
+
+            Raise(view.Chart, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+
+            Assert.Same(button, screen.WidgetModels.Cast<WidgetModel>().Single());
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ClickingAButtonInTheSimulationJumpsToItsScreen()
+        {
+            ProjectModel project = Ui.Project();
+            ScreenModel screen = ScreenOf(project);
+            ScreenModel target = (ScreenModel)((GroupModel)project[1])[1];
+            ButtonWidgetModel button = ModelTests.Button(20, 20, 60, 25);
+            button.Text = "Next";
+            button.JumpTo = target.Name;
+            screen.WidgetModels.Add(button);
+            SimulateFlowControl view = new SimulateFlowControl(screen, new ApplicationSettings(), Factory, Ui.GuiBuilder);
+            Form form = Ui.Show(view);
+
+            Button live = view.Controls[0].Controls.OfType<Button>().Single(b => b.Text == "Next");
+            live.PerformClick();
+
+            Assert.Same(target, project.CurrentModel);
+            form.Dispose();
+        }
+    }
+}
