@@ -142,6 +142,26 @@ namespace Tests
         }
 
         [Fact]
+        public void LeavingTheDesignTabStoresTheScreensPicture()
+        {
+            ScreenModel screen = ScreenOf(Ui.Project());
+            ButtonWidgetModel button = ModelTests.Button(100, 100, 60, 30);
+            button.BackColor = Color.Red;
+            screen.WidgetModels.Add(button);
+            ScreenControl control = new ScreenControl(screen, new ApplicationSettings(), Factory, Ui.GuiBuilder);
+            Form form = Ui.Show(control);
+            Crownwood.DotNetMagic.Controls.TabControl tabs = control.Controls.OfType<Crownwood.DotNetMagic.Controls.TabControl>().Single();
+
+            tabs.SelectedTab = tabs.TabPages.Cast<Crownwood.DotNetMagic.Controls.TabPage>().Single(p => p.Title == "Describe");
+            Application.DoEvents();
+
+            Assert.Equal(InteractionEnum.Specify, screen.Interaction);
+            Color pixel = ((Bitmap)screen.ScreenImage).GetPixel(105, 105);
+            Assert.True(pixel.R > 200 && pixel.G < 80, pixel.ToString());
+            form.Dispose();
+        }
+
+        [Fact]
         public void ClickingAButtonInTheSimulationJumpsToItsScreen()
         {
             ProjectModel project = Ui.Project();

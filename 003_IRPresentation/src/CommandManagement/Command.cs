@@ -57,6 +57,12 @@ namespace CommandManagement
 			get { return enabled; }
 			set
 			{
+				// Only a change reaches the menu items and buttons: updates run whenever the
+				// application is idle, and redrawing them each time would keep it busy.
+				if (enabled == value)
+				{
+					return;
+				}
 				enabled = value;
 				foreach (object item in commandInstances)
 				{
@@ -70,6 +76,10 @@ namespace CommandManagement
 			get { return isChecked; }
 			set
 			{
+				if (isChecked == value)
+				{
+					return;
+				}
 				isChecked = value;
 				foreach (object item in commandInstances)
 				{
@@ -121,7 +131,10 @@ namespace CommandManagement
 		public void Add(object item)
 		{
 			items.Add(item);
-			CommandManager.Instance.GetCommandExecutor(item).InstanceAdded(item, command);
+			CommandExecutor executor = CommandManager.Instance.GetCommandExecutor(item);
+			executor.InstanceAdded(item, command);
+			executor.Enable(item, command.Enabled);
+			executor.Check(item, command.Checked);
 		}
 
 		public void Add(object[] items)

@@ -8,7 +8,7 @@ namespace CommandManagement
 {
 	/// <summary>
 	/// Holds every command by name and the executor for each kind of GUI item, and runs the
-	/// commands' update handlers whenever the application is idle.
+	/// commands' update handlers a few times a second, so menus and buttons follow the view.
 	/// </summary>
 	public class CommandManager
 	{
@@ -16,12 +16,17 @@ namespace CommandManagement
 
 		private readonly CommandsList commands = new CommandsList();
 		private readonly Hashtable executors = new Hashtable();
+		private readonly Timer updateTimer = new Timer();
 
 		private CommandManager()
 		{
 			executors[typeof(MenuCommand)] = new MenuCommandExecutor();
 			executors[typeof(ButtonCommand)] = new ToolbarCommandExecutor();
-			Application.Idle += new EventHandler(Application_Idle);
+			// A timer rather than Application.Idle: Mono raises Idle over and over while a dialog is
+			// open, and the updates, which read the clipboard, would keep the dialog from drawing.
+			updateTimer.Interval = 250;
+			updateTimer.Tick += new EventHandler(updateTimer_Tick);
+			updateTimer.Start();
 		}
 
 		public static CommandManager Instance
@@ -54,7 +59,7 @@ namespace CommandManagement
 			}
 		}
 
-		private void Application_Idle(object sender, EventArgs e)
+		private void updateTimer_Tick(object sender, EventArgs e)
 		{
 			UpdateCommands();
 		}

@@ -24,8 +24,8 @@ namespace IRPresentation.Dialog
 			}
 			else
 			{
-				labelLicence.Text = string.Format("Trial version: run {0} of {1}",
-					securityManager.UseCounter, securityManager.TrialCount);
+				labelLicence.Text = string.Format("Trial version: {0} of {1} runs used",
+					securityManager.UseCounter - 1, securityManager.TrialCount);
 			}
 		}
 

@@ -25,8 +25,8 @@ namespace IRPresentation.Dialog
 			}
 			else
 			{
-				labelState.Text = string.Format("This is a trial copy: run {0} of {1}.",
-					securityManager.UseCounter, securityManager.TrialCount);
+				labelState.Text = string.Format("This is a trial copy: {0} of {1} runs used.",
+					securityManager.UseCounter - 1, securityManager.TrialCount);
 			}
 		}
 
