@@ -140,6 +140,7 @@ namespace Crownwood.DotNetMagic.Controls
         internal readonly TreeView View = new TreeView();
         private readonly NodeCollection nodes;
         private bool codeEdit;
+        private bool dragged;   // a drag started since the last press, so the click is no edit
 
         public TreeControl()
         {
@@ -163,6 +164,7 @@ namespace Crownwood.DotNetMagic.Controls
             View.DragLeave += delegate(object s, EventArgs e) { OnDragLeave(e); };
             View.MouseDown += delegate(object s, MouseEventArgs e)
             {
+                dragged = false;
                 if (e.Button == MouseButtons.Right)
                 {
                     TreeNode hit = View.GetNodeAt(e.X, e.Y);
@@ -234,7 +236,7 @@ namespace Crownwood.DotNetMagic.Controls
 
         private void OnViewBeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
-            bool allowed = codeEdit || (LabelEdit && AutoEdit);
+            bool allowed = codeEdit || (LabelEdit && AutoEdit && !dragged);
             codeEdit = false;
             Node node = NodeOf(e.Node);
             if (!allowed || node == null) { e.CancelEdit = true; return; }
@@ -265,6 +267,7 @@ namespace Crownwood.DotNetMagic.Controls
             StartDragEventArgs args = new StartDragEventArgs(node);
             if (NodeDrag != null) NodeDrag(this, args);
             if (args.Cancel) return;
+            dragged = true;
             DataObject data = new DataObject();
             data.SetData(typeof(Node), node);
             DoDragDrop(data, DragDropEffects.Copy | DragDropEffects.Move);
