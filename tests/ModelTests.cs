@@ -73,6 +73,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ProjectSavedWithItselfSelectedLoadsAgain()
+        {
+            ProjectModel project = new ProjectModel();
+            project.CurrentModel = project;
+
+            string path = Path.Combine(Path.GetTempPath(), "Top Selected.lspec");
+            project.SaveFile(path);
+            ProjectModel loaded = ProjectModel.LoadFile(path);
+
+            Assert.Same(loaded, loaded.CurrentModel);
+            Assert.Equal(new[] { "Overview", "Screens", "Appendix" },
+                new[] { loaded[0].Name, loaded[1].Name, loaded[2].Name });
+            Assert.Equal("Screen 2", ((GroupModel)loaded[1])[1].Name);
+        }
+
+        [Fact]
         public void AnEditIsUndoneAndRedone()
         {
             ButtonWidgetModel button = Button(10, 20, 40, 15);

@@ -180,7 +180,8 @@ namespace IxteTor.Serialize
                     surrogateSelector.AddSurrogate(
                         type,
                         new StreamingContext(StreamingContextStates.All),
-                        new VersionSupportingSerializationSurrogate());
+                        FormatterServices.GetSurrogateForCyclicalReference(
+                            new VersionSupportingSerializationSurrogate()));
                 }
             }
             catch (ArgumentException)
