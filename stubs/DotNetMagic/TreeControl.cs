@@ -141,6 +141,8 @@ namespace Crownwood.DotNetMagic.Controls
         private readonly NodeCollection nodes;
         private bool codeEdit;
         private bool dragged;   // a drag started since the last press, so the click is no edit
+        private TreeNode pressed;   // the node the mouse was pressed on: the one a drag carries
+        private bool pressedSelected;   // it was selected before the press, so a click edits its label
 
         public TreeControl()
         {
@@ -149,7 +151,7 @@ namespace Crownwood.DotNetMagic.Controls
             AutoEdit = true;
             View.Dock = DockStyle.Fill;
             View.HideSelection = false;
-            View.LabelEdit = true;
+            View.LabelEdit = false;   // labels are edited only through BeginEdit, never on a press
             View.AfterSelect += delegate(object s, TreeViewEventArgs e)
             {
                 Node node = NodeOf(e.Node);
@@ -165,14 +167,19 @@ namespace Crownwood.DotNetMagic.Controls
             View.MouseDown += delegate(object s, MouseEventArgs e)
             {
                 dragged = false;
-                if (e.Button == MouseButtons.Right)
-                {
-                    TreeNode hit = View.GetNodeAt(e.X, e.Y);
-                    if (hit != null) View.SelectedNode = hit;
-                }
+                pressed = View.GetNodeAt(e.X, e.Y);
+                pressedSelected = pressed != null && pressed == View.SelectedNode;
+                if (pressed != null) View.SelectedNode = pressed;
                 OnMouseDown(e);
             };
-            View.MouseUp += delegate(object s, MouseEventArgs e) { OnMouseUp(e); };
+            View.MouseUp += delegate(object s, MouseEventArgs e)
+            {
+                if (e.Button == MouseButtons.Left && pressedSelected && !dragged && LabelEdit && AutoEdit &&
+                    pressed == View.GetNodeAt(e.X, e.Y))
+                    BeginEdit(NodeOf(pressed));
+                pressedSelected = false;
+                OnMouseUp(e);
+            };
             View.Click += delegate(object s, EventArgs e) { OnClick(e); };
             View.DoubleClick += delegate(object s, EventArgs e) { OnDoubleClick(e); };
             View.KeyDown += delegate(object s, KeyEventArgs e) { OnKeyDown(e); };
@@ -236,7 +243,7 @@ namespace Crownwood.DotNetMagic.Controls
 
         private void OnViewBeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
-            bool allowed = codeEdit || (LabelEdit && AutoEdit && !dragged);
+            bool allowed = codeEdit;
             codeEdit = false;
             Node node = NodeOf(e.Node);
             if (!allowed || node == null) { e.CancelEdit = true; return; }
@@ -262,7 +269,7 @@ namespace Crownwood.DotNetMagic.Controls
 
         private void OnViewItemDrag(object sender, ItemDragEventArgs e)
         {
-            Node node = NodeOf(e.Item as TreeNode);
+            Node node = NodeOf(pressed);
             if (node == null) return;
             StartDragEventArgs args = new StartDragEventArgs(node);
             if (NodeDrag != null) NodeDrag(this, args);
