@@ -305,11 +305,11 @@ namespace SubSystems.TE
             Changed();
         }
 
-        /// <summary>May the user insert at p? Not inside protected text (an empty cell is fine).</summary>
+        /// <summary>May the user insert at p? Not inside protected text nor after it at the document's end (an empty cell is fine).</summary>
         bool CanInsert(int p)
         {
             if (readOnly || p > N || (p < N && doc[p].C == K.Row)) return false;
-            if (!(Prot(p - 1) && Prot(p))) return true;
+            if (!(Prot(p - 1) && (Prot(p) || p == N))) return true;
             return doc[p].C == K.Cell && CellStart(p) == p;
         }
 
