@@ -84,6 +84,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TextTypedAfterAClickBelowASectionsTextIsRefused()
+        {
+            SimpleTextModel overview = (SimpleTextModel)Ui.Project()[0];
+            SimpleTextControl control = new SimpleTextControl(overview, new ApplicationSettings());
+            Form form = Ui.Show(control);
+            MyTern tern = EditorOf(control);
+            string text = Text(tern);
+
+            MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, tern.ClientSize.Width - 30,
+                tern.ClientSize.Height - 10, 0);
+            ScreenTests.Raise(tern, "OnMouseDown", click);
+            ScreenTests.Raise(tern, "OnMouseUp", click);
+            foreach (char key in "Alpha")
+            {
+                ScreenTests.Raise(tern, "OnKeyPress", new KeyPressEventArgs(key));
+            }
+
+            Assert.Equal(text, Text(tern));
+            form.Dispose();
+        }
+
+        [Fact]
         public void TheDescribeDocumentListsWidgetDescriptionsAndWritesEditsBack()
         {
             ProjectModel project = Ui.Project();
