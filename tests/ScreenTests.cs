@@ -141,6 +141,44 @@ namespace Tests
             form.Dispose();
         }
 
+        private static void Click(Control chart, Point p, int clicks)
+        {
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, clicks, p.X, p.Y, 0);
+            Raise(chart, "OnMouseDown", e);
+            if (clicks == 2)
+            {
+                Raise(chart, "OnDoubleClick", e);
+                Raise(chart, "OnMouseDoubleClick", e);
+            }
+            Raise(chart, "OnMouseUp", e);
+        }
+
+        [Fact]
+        public void ADoubleClickedLabelOrTextboxTakesTheTextTypedIntoIt()
+        {
+            ScreenModel screen = ScreenOf(Ui.Project());
+            LabelWidgetModel label = new LabelWidgetModel();
+            label.Location = new Point(30, 30);
+            TextBoxWidgetModel textbox = new TextBoxWidgetModel();
+            textbox.Location = new Point(100, 80);
+            screen.WidgetModels.Add(label);
+            screen.WidgetModels.Add(textbox);
+            DesignView view = new DesignView(screen, new ApplicationSettings());
+            Form form = Ui.Show(view);
+
+            foreach (TextBaseWidgetModel widget in new TextBaseWidgetModel[] { label, textbox })
+            {
+                Point p = view.Chart.DocToClient(new PointF(widget.Location.X + 5, widget.Location.Y + 5));
+                Click(view.Chart, p, 1);
+                Click(view.Chart, p, 2);
+                view.Chart.Controls.OfType<TextBox>().Single(c => c.Focused).Text = "Typed";
+                Click(view.Chart, new Point(300, 200), 1);
+
+                Assert.Equal("Typed", widget.Text);
+            }
+            form.Dispose();
+        }
+
         [Fact]
         public void LeavingTheDesignTabStoresTheScreensPicture()
         {
