@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using CommandManagement;
 using IRPresentation.UserControls;
 using IRPresentation.Widget;
 using IxteTor.Change;
@@ -45,15 +44,6 @@ namespace Tests
         internal static void Raise(Control control, string method, EventArgs e)
         {
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-            Application.DoEvents();
-        }
-
-        private static void Run(string commandName)
-        {
-            CommandManager.Instance.UpdateCommands();
-            Command command = CommandManager.Instance.Commands[commandName];
-            Assert.True(command.Enabled, commandName + " is disabled");
-            command.Execute();
             Application.DoEvents();
         }
 
@@ -106,13 +96,13 @@ namespace Tests
             screen.CurrentWidgetModels.Add(second);
             Application.DoEvents();
 
-            Run("AlignLefts");
+            Ui.Run("AlignLefts");
             Assert.Equal(first.Location.X, second.Location.X);
             Assert.Equal(20, second.Location.X);
             ChangeHistory.Instance.Undo();
             Assert.Equal(100, second.Location.X);
 
-            Run("AddCustomWidget");
+            Ui.Run("AddCustomWidget");
             WidgetModelCollection custom = (WidgetModelCollection)settings.CustomWidgets[0];
             Assert.Equal("Custom 1", custom.Name);
             Assert.Equal(2, custom.Count);

@@ -108,15 +108,6 @@ namespace Tests
             return null;
         }
 
-        private static void Run(string commandName)
-        {
-            CommandManager.Instance.UpdateCommands();
-            Command command = CommandManager.Instance.Commands[commandName];
-            Assert.True(command.Enabled, commandName + " is disabled");
-            command.Execute();
-            Application.DoEvents();
-        }
-
         [Fact]
         public void SpecificationTreeAddsRenamesDeletesCopiesAndMovesModels()
         {
@@ -146,7 +137,7 @@ namespace Tests
 
             // Rename through the label editor.
             tree.SelectedNode = NodeFor(tree.Nodes, sibling);
-            Run("Rename");
+            Ui.Run("Rename");
             TreeView view = tree.Controls.OfType<TreeView>().Single();
             view.Controls.OfType<TextBox>().Single().Text = "  Terms  ";
             view.SelectedNode.EndEdit(false);
@@ -157,14 +148,14 @@ namespace Tests
             // Delete asks first.
             tree.SelectedNode = NodeFor(tree.Nodes, child);
             Ui.Answer(DialogResult.Yes);
-            Run("Delete");
+            Ui.Run("Delete");
             Assert.Empty(overview);
             Assert.Null(NodeFor(tree.Nodes, child));
 
             // Copy and paste a screen beside itself: the copy gets a unique name.
             tree.SelectedNode = NodeFor(tree.Nodes, screen1);
-            Run("Copy");
-            Run("Paste");
+            Ui.Run("Copy");
+            Ui.Run("Paste");
             Assert.Equal(3, screens.Count);
             Assert.Equal("Screen 1 1", screens[1].Name);
             Assert.NotSame(screen1, screens[1]);
@@ -173,11 +164,11 @@ namespace Tests
             SimpleTextModel appendix = (SimpleTextModel)project[3];
             tree.SelectedNode = NodeFor(tree.Nodes, sibling);
             Ui.Answer(DialogResult.Yes);
-            Run("Cut");
+            Ui.Run("Cut");
             Assert.Equal(-1, project.IndexOf(sibling));
             tree.SelectedNode = NodeFor(tree.Nodes, appendix);
             Ui.Answer(delegate(Form dialog) { ((PasteOptionsDialog)dialog).AcceptButton.PerformClick(); });
-            Run("Paste");
+            Ui.Run("Paste");
             Assert.Equal("Terms", appendix[0].Name);
             Assert.NotNull(NodeFor(tree.Nodes, appendix[0]));
 

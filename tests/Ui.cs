@@ -1,9 +1,11 @@
 using System;
 using System.Windows.Forms;
+using CommandManagement;
 using Crownwood.DotNetMagic.Common;
 using Crownwood.DotNetMagic.Controls;
 using Crownwood.DotNetMagic.Menus;
 using IRPresentation.CommandManagement;
+using Xunit;
 using ZalbeDor;
 
 namespace Tests
@@ -44,6 +46,18 @@ namespace Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        /// <summary>
+        /// Runs a command as its menu item does, once its update handler has enabled it.
+        /// </summary>
+        public static void Run(string commandName)
+        {
+            CommandManager.Instance.UpdateCommands();
+            Command command = CommandManager.Instance.Commands[commandName];
+            Assert.True(command.Enabled, commandName + " is disabled");
+            command.Execute();
+            Application.DoEvents();
         }
 
         public static ProjectModel Project()
