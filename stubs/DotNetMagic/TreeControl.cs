@@ -139,7 +139,6 @@ namespace Crownwood.DotNetMagic.Controls
     {
         internal readonly TreeView View = new TreeView();
         private readonly NodeCollection nodes;
-        private bool codeEdit;
         private bool dragged;   // a drag started since the last press, so the click is no edit
         private TreeNode pressed;   // the node the mouse was pressed on: the one a drag carries
         private bool pressedSelected;   // it was selected before the press, so a click edits its label
@@ -235,7 +234,6 @@ namespace Crownwood.DotNetMagic.Controls
         internal void BeginEdit(Node node)
         {
             View.Focus();
-            codeEdit = true;
             node.Item.BeginEdit();
         }
 
@@ -243,10 +241,8 @@ namespace Crownwood.DotNetMagic.Controls
 
         private void OnViewBeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
-            bool allowed = codeEdit;
-            codeEdit = false;
             Node node = NodeOf(e.Node);
-            if (!allowed || node == null) { e.CancelEdit = true; return; }
+            if (node == null) { e.CancelEdit = true; return; }
             LabelEditEventArgs args = new LabelEditEventArgs(node, node.Text);
             if (BeforeLabelEdit != null) BeforeLabelEdit(this, args);
             e.CancelEdit = args.Cancel;
