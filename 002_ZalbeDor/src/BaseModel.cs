@@ -109,18 +109,8 @@ namespace ZalbeDor
             // Serialize the saved document as an object. Mono's BinaryFormatter leaves a field
             // that an older file lacks at its default instead of throwing, so the version-supporting
             // formatter reads every file.
-            try
-            {
-                IFormatter f = new VersionSupportingBinaryFormatter();
-                baseModel = (BaseModel)f.Deserialize(stream);
-            }
-            catch (SerializationException)
-            {
-                // Try it as an old version
-                stream.Seek(0, SeekOrigin.Begin);
-                VersionSupportingBinaryFormatter f = new VersionSupportingBinaryFormatter();
-                baseModel = (BaseModel)f.Deserialize(stream);
-            }
+            IFormatter f = new VersionSupportingBinaryFormatter();
+            baseModel = (BaseModel)f.Deserialize(stream);
 
             // Upgrade the widgets to the latest version number.
 			baseModel.Upgrade();

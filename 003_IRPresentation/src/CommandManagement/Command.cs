@@ -57,8 +57,8 @@ namespace CommandManagement
 			get { return enabled; }
 			set
 			{
-				// Only a change reaches the menu items and buttons: updates run whenever the
-				// application is idle, and redrawing them each time would keep it busy.
+				// Only a change reaches the menu items and buttons: updates run several times a
+				// second, and redrawing them each time would keep the application busy.
 				if (enabled == value)
 				{
 					return;

@@ -19,10 +19,6 @@ namespace IRPresentation.UserControls
 			InitializeComponent();
 		}
 
-		public BaseOptionsControl() : this(null)
-		{
-		}
-
 		protected override void RefreshFromModel()
 		{
 			base.RefreshFromModel();

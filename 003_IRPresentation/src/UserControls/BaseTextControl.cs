@@ -109,12 +109,7 @@ namespace IRPresentation.UserControls
 
 		internal void ExportTo(string fileName)
 		{
-			TextProcessorState state = new TextProcessorState(textProcessor);
-			state.SaveState();
-			textProcessor.SelectAll();
-			string rtf = textProcessor.TerGetRtfSel();
-			state.RestoreState();
-			File.WriteAllText(fileName, rtf);
+			File.WriteAllText(fileName, FieldControl.GetAllRtf(textProcessor));
 		}
 
 		#endregion

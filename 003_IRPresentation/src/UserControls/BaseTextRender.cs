@@ -189,9 +189,7 @@ namespace IRPresentation.UserControls
 		{
 			TextProcessorState state = new TextProcessorState(textProcessor);
 			state.SaveState();
-			MoveCursorToDocumentEnd();
-			int documentEnd = textProcessor.GetAbsoluteCursorPos();
-			Check(textProcessor.SelectTerText(0, -1, documentEnd, -1, false));
+			textProcessor.SelectAll();
 			string text = textProcessor.TerGetTextSel();
 			state.RestoreState();
 			return text == null ? "" : text;

@@ -52,8 +52,8 @@ namespace IRPresentation.UserControls
                 styleToStyleId[(int)Style.Subheading1]   = CreateStyleId("Subheading1", applicationSettings.Subheading1Font, applicationSettings.Subheading1Color);
                 styleToStyleId[(int)Style.TableHeading]  = CreateStyleId("TableHeading", applicationSettings.TableHeadingFont, applicationSettings.TableHeadingColor);
                 styleToStyleId[(int)Style.Normal]        = CreateStyleId("NormalText", applicationSettings.NormalFont, applicationSettings.NormalColor);
-                styleToStyleId[(int)Style.Heading]       = CreateStyleId("Heading", applicationSettings.GroupFont, applicationSettings.GroupColor);
-                styleToStyleId[(int)Style.EmptyHeading]  = CreateStyleId("EmptyHeading", applicationSettings.GroupFont, applicationSettings.GroupColor);
+                styleToStyleId[(int)Style.Heading]       = styleToStyleId[(int)Style.Group];
+                styleToStyleId[(int)Style.EmptyHeading]  = styleToStyleId[(int)Style.Group];
             }
         }
 

@@ -77,7 +77,7 @@ namespace IRPresentation.UserControls
         /// The selection and cursor are saved and restored so that select-all for the export does
         /// not disturb the user's caret.
         /// </summary>
-        private static string GetAllRtf(MyTern tern)
+        internal static string GetAllRtf(MyTern tern)
         {
             TextProcessorState state = new TextProcessorState(tern);
             state.SaveState();
