@@ -276,12 +276,21 @@ namespace Crownwood.DotNetMagic.Controls
             DoDragDrop(data, DragDropEffects.Copy | DragDropEffects.Move);
         }
 
-        /// <summary>Raises a node drag event for the node under the (screen) point; no node, no drop.</summary>
+        /// <summary>Raises a node drag event for the node under the (screen) point; no node, no drop.
+        /// Mono hands a key state of 0, so the handler gets the buttons and modifiers as Windows reports them.</summary>
         private void RaiseNodeDrag(DragEventArgs e, NodeDragDropEventHandler handler)
         {
             Node node = NodeOf(View.GetNodeAt(View.PointToClient(new Point(e.X, e.Y))));
-            if (node == null) e.Effect = DragDropEffects.None;
-            else if (handler != null) handler(this, node, e);
+            if (node == null) { e.Effect = DragDropEffects.None; return; }
+            if (handler == null) return;
+            MouseButtons buttons = Control.MouseButtons;
+            Keys keys = Control.ModifierKeys;
+            int keyState = ((buttons & MouseButtons.Left) != 0 ? 1 : 0) | ((buttons & MouseButtons.Right) != 0 ? 2 : 0)
+                | ((buttons & MouseButtons.Middle) != 0 ? 16 : 0) | ((keys & Keys.Shift) != 0 ? 4 : 0)
+                | ((keys & Keys.Control) != 0 ? 8 : 0) | ((keys & Keys.Alt) != 0 ? 32 : 0);
+            DragEventArgs args = new DragEventArgs(e.Data, keyState, e.X, e.Y, e.AllowedEffect, e.Effect);
+            handler(this, node, args);
+            e.Effect = args.Effect;
         }
     }
 }
