@@ -55,7 +55,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AWidgetDroppedOnTheDesignViewIsAddedAtTheDropPoint()
+        public void AWidgetDroppedOnTheDesignViewIsAddedAtTheDropPointAndSizedInMillimetres()
         {
             ScreenModel screen = ScreenOf(Ui.Project());
             DesignView view = new DesignView(screen, new ApplicationSettings());
@@ -74,7 +74,15 @@ namespace Tests
             PointF expected = view.Chart.AlignPointToGrid(view.Chart.ClientToDoc(new Point(41, 53)));
             Assert.Equal(Point.Round(expected), dropped.Location);
             Assert.Same(dropped, screen.CurrentWidgetModels[0]);
-            Assert.Single(view.Chart.Controls.OfType<Control>(), c => c.Bounds.Location == view.Chart.DocToClient(expected));
+            Control host = view.Chart.Controls.OfType<Control>().Single(c => c.Bounds.Location == view.Chart.DocToClient(expected));
+            float pixelsPerMm;
+            using (Graphics g = view.Chart.CreateGraphics()) pixelsPerMm = g.DpiX / 25.4f;
+            Assert.InRange(host.Width, dropped.Size.Width * pixelsPerMm - 1, dropped.Size.Width * pixelsPerMm + 1);
+            Assert.InRange(host.Height, dropped.Size.Height * pixelsPerMm - 1, dropped.Size.Height * pixelsPerMm + 1);
+
+            screen.CurrentWidgetModels.Clear();
+            Click(view.Chart, new Point(host.Right - 5, host.Bottom - 5), 1);
+            Assert.Same(dropped, screen.CurrentWidgetModels.Cast<WidgetModel>().Single());
             form.Dispose();
         }
 
@@ -184,7 +192,9 @@ namespace Tests
             Application.DoEvents();
 
             Assert.Equal(InteractionEnum.Specify, screen.Interaction);
-            Color pixel = ((Bitmap)screen.ScreenImage).GetPixel(105, 105);
+            Bitmap picture = (Bitmap)screen.ScreenImage;
+            int inside = (int)(105f * picture.Width / screen.ScreenProperties.ScreenSize.Width);
+            Color pixel = picture.GetPixel(inside, inside);
             Assert.True(pixel.R > 200 && pixel.G < 80, pixel.ToString());
             form.Dispose();
         }

@@ -101,7 +101,7 @@ namespace MindFusion.FlowChartX
 
         public void FitSizeToPicture()
         {
-            if (picture != null) Resize(picture.Width, picture.Height);
+            if (picture != null) Resize(picture.Width / FlowChart.PixelsPerMm, picture.Height / FlowChart.PixelsPerMm);
         }
 
         public void Resize(float width, float height)

@@ -135,10 +135,10 @@ namespace MindFusion.FlowChartX
 
         internal Pen(float width, Color color, DashStyle dash) { Width = width; Color = color; Dash = dash; }
 
-        /// <summary>A System.Drawing pen; width 0 means one pixel.</summary>
+        /// <summary>A System.Drawing pen; width 0 is one pixel at any scale.</summary>
         public System.Drawing.Pen CreateGDIPen()
         {
-            System.Drawing.Pen p = new System.Drawing.Pen(Color, Width > 0 ? Width : 1f);
+            System.Drawing.Pen p = new System.Drawing.Pen(Color, Width);
             p.DashStyle = Dash;
             return p;
         }
