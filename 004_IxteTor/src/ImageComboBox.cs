@@ -94,7 +94,7 @@ namespace IxteTor
 
 			ImageComboBoxItem iicItem = obj as ImageComboBoxItem;
 
-			string textString = iicItem != null ? iicItem.ItemData.ToString() : obj.ToString();
+			string textString = iicItem != null ? Convert.ToString( iicItem.ItemData ) : obj.ToString();
 			int imageIndex = iicItem != null ? iicItem.ImageIndex : -1;
 
 			using (Brush textBrush = new SolidBrush( foreColor ) )

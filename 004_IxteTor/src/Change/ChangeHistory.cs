@@ -28,8 +28,9 @@ namespace IxteTor.Change
             string retVal = string.Format(
                 "Change History\r\n" 
                 + "--------------\r\n"
-                + StackToString("UndoStack", undoStack)
-                + StackToString("RedoStack", redoStack));
+                + "{0}{1}",
+                StackToString("UndoStack", undoStack),
+                StackToString("RedoStack", redoStack));
             return retVal;
         }
 
@@ -38,7 +39,7 @@ namespace IxteTor.Change
             string text = "";
             foreach (object item in stack)
             {
-                text += string.Format(item.ToString() + "\r\n");
+                text += string.Format("{0}\r\n", item);
             }
             text = IndentString(text);
             string retVal = string.Format("{0}:\r\n{1}\r\n", stackName, text);

@@ -35,7 +35,7 @@ namespace IxteTor.Change
             foreach (object change in changes)
             {
                 string newLine = retVal == ""? "": "\r\n";
-                retVal += string.Format(newLine + change.ToString());
+                retVal += string.Format("{0}{1}", newLine, change);
             }
             return retVal;
         }

@@ -1,6 +1,8 @@
 #region Using Directives
 
 using System;
+using System.Collections;
+using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Reflection;
@@ -173,6 +175,13 @@ namespace IxteTor.Serialize
             typeName = typeName.Replace("IRMain.Model", "ZalbeDor");
             Type type = null;
             type = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+            // Only the models' own types and the framework types they hold are read, so a file
+            // can build no other object.
+            if (type == null || !(type.Assembly.GetName().Name == "ZalbeDor" ||
+                typeof(Image).IsAssignableFrom(type) || Array.IndexOf(allowedTypes, type) >= 0))
+            {
+                throw new SerializationException(string.Format("The type {0}, {1} may not be read.", typeName, assemblyName));
+            }
             try
             {
                 if (type != null && type.GetInterface("ISerializable") == null)
@@ -195,6 +204,9 @@ namespace IxteTor.Serialize
         #region Data Members
 
         private SurrogateSelector surrogateSelector;
+        private static readonly Type[] allowedTypes = {
+            typeof(ArrayList), typeof(Color), typeof(Font), typeof(FontStyle), typeof(GraphicsUnit),
+            typeof(Point), typeof(Size) };
 
         #endregion Data Members
     }
