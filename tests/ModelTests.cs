@@ -70,6 +70,13 @@ namespace Tests
             Assert.Equal(new Rectangle(10, 20, 40, 15), new Rectangle(loadedButton.Location, loadedButton.Size));
             Assert.Equal("Saves the form", loadedButton.FieldModels["Description"].Value);
             Assert.True(loadedButton.HasFootnote);
+
+            // A file holding objects of types that a project doesn't hold is refused unread.
+            using (FileStream stream = new FileStream(path, FileMode.Create))
+            {
+                new BinaryFormatter().Serialize(stream, new System.Collections.Hashtable());
+            }
+            Assert.Throws<SerializationException>(() => ProjectModel.LoadFile(path));
         }
 
         [Fact]
@@ -99,6 +106,12 @@ namespace Tests
             Assert.Equal(new Point(10, 20), button.Location);
             ChangeHistory.Instance.Redo();
             Assert.Equal(new Point(50, 60), button.Location);
+
+            // A grid column's image is cleared by setting none.
+            GridColumnModel column = new GridColumnModel("Column", 1);
+            column.Image = new Bitmap(5, 5);
+            column.Image = null;
+            Assert.Null(column.Image);
         }
 
         [Fact]
@@ -156,6 +169,10 @@ namespace Tests
 
             screen.CenterInScreen(ScreenModel.DirectionEnum.Horizontal);
             Assert.Equal(100, first.Location.X); // 120 wide on a 320 wide screen
+            first.Size = new Size(300, 10);
+            first.Location = new Point(0, 0);
+            screen.CenterInScreen(ScreenModel.DirectionEnum.Horizontal);
+            Assert.Equal(10, first.Location.X); // the first widget spans the group, 300 wide
 
             screen.CurrentWidgetModels.Clear();
             screen.CurrentWidgetModels.Add(first);
@@ -202,6 +219,32 @@ namespace Tests
             Assert.Equal(new Point(10, 10), button.Location);
             copy.ScreenProperties.ScreenSize = new Size(300, 300);
             Assert.Equal(new Size(200, 100), screen.ScreenProperties.ScreenSize);
+        }
+
+        [Fact]
+        public void AScreenBasedOnAnotherTakesItsWidgetsAndSizeUnlessTheChainLoops()
+        {
+            ProjectModel project = new ProjectModel();
+            ScreenModelConverter.ProjectModel = project;
+            GroupModel screens = (GroupModel)project[1];
+            ScreenModel first = (ScreenModel)screens[0];
+            ScreenModel second = (ScreenModel)screens[1];
+            second.WidgetModels.Add(Button(10, 10, 20, 10));
+            second.ScreenProperties.ScreenSize = new Size(200, 100);
+            first.ScreenProperties.BasedOn = second.Name;
+            Assert.Single(first.InheritedWidgetModels);
+            Assert.Equal(new Size(200, 100), first.ScreenProperties.ScreenSize);
+
+            // A rename can leave two screens based on each other; then each stands alone.
+            ScreenModel third = new ScreenModel("Screen 3");
+            screens.Add(third);
+            second.ScreenProperties.BasedOn = third.Name;
+            first.Name = third.Name;
+            System.Threading.Tasks.Task<WidgetModel[]> inherited =
+                System.Threading.Tasks.Task.Run(() => first.InheritedWidgetModels);
+            Assert.True(inherited.Wait(5000));
+            Assert.Empty(inherited.Result);
+            Assert.Equal(new Size(320, 240), first.ScreenProperties.ScreenSize);
         }
 
         [Fact]

@@ -434,9 +434,8 @@ namespace ZalbeDor
       try
       {
         string settingsFilePath = ApplicationSettings.GetSettingsFilePath();
-        FileStream fileStream = new FileStream(settingsFilePath, FileMode.Open);
-        applicationSettings = (ApplicationSettings) BaseModel.LoadStream((Stream) fileStream);
-        fileStream.Close();
+        using (FileStream fileStream = new FileStream(settingsFilePath, FileMode.Open))
+          applicationSettings = (ApplicationSettings) BaseModel.LoadStream((Stream) fileStream);
       }
       catch (Exception ex)
       {
@@ -462,9 +461,8 @@ namespace ZalbeDor
       {
         string settingsFilePath = ApplicationSettings.GetSettingsFilePath();
         BinaryFormatter binaryFormatter = new BinaryFormatter();
-        FileStream fileStream = new FileStream(settingsFilePath, FileMode.Create);
-        binaryFormatter.Serialize((Stream) fileStream, (object) this);
-        fileStream.Close();
+        using (FileStream fileStream = new FileStream(settingsFilePath, FileMode.Create))
+          binaryFormatter.Serialize((Stream) fileStream, (object) this);
       }
       catch (Exception ex)
       {

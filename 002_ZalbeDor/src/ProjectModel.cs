@@ -132,9 +132,11 @@ namespace ZalbeDor
 
 		public static ProjectModel LoadFile(string fullPath)
 		{
-			FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
-			ProjectModel projectModel = LoadStream(stream);
-			stream.Close();
+			ProjectModel projectModel;
+			using (FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
+			{
+				projectModel = LoadStream(stream);
+			}
 			AdjustFileRelatedProperties(projectModel, fullPath);
 			return projectModel;
 		}
@@ -206,9 +208,10 @@ namespace ZalbeDor
 		public void BackUpFile(string fullPath)
 		{
 			BinaryFormatter formatter = new BinaryFormatter();
-			FileStream backupFile = new FileStream(fullPath, FileMode.Create);
-			formatter.Serialize(backupFile, this);
-			backupFile.Close();
+			using (FileStream backupFile = new FileStream(fullPath, FileMode.Create))
+			{
+				formatter.Serialize(backupFile, this);
+			}
 		}
 
 		public void BackUpFile()

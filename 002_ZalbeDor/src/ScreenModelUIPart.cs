@@ -168,7 +168,7 @@ namespace ZalbeDor
 			ArrayList widgetModels = new ArrayList();
 			ScreenModel screenModel = GetScreenModel(Name);
 			string basedOn = screenModel.ScreenProperties.BasedOn;
-			while ((basedOn != null) && (basedOn != "") && (basedOn != ScreenModel.NoScreenName))
+			while (screenModel.ScreenProperties.IsValidBasedOn(basedOn))
 			{
 				screenModel = GetScreenModel(basedOn);
 				if (screenModel != null)
@@ -498,7 +498,11 @@ namespace ZalbeDor
 				ArrayList widgetModels = GetCurrentWidgetModelsOrdered(centeringDirection);
 
 				int currentGroupMinderLocation = GetWidgetModelStartLocation(centeringDirection, widgetModels[0] as WidgetModel);
-				int currentGroupMaxderLocation = GetWidgetModelEndLocation(centeringDirection, widgetModels[widgetModels.Count - 1] as WidgetModel);
+				int currentGroupMaxderLocation = 0;
+				foreach (WidgetModel widgetModel in widgetModels)
+				{
+					currentGroupMaxderLocation = Math.Max(currentGroupMaxderLocation, GetWidgetModelEndLocation(centeringDirection, widgetModel));
+				}
 
 				int currentGroupLength = currentGroupMaxderLocation - currentGroupMinderLocation;
 				int centerLocation = centeringDirection == DirectionEnum.Horizontal ? this.properties.ScreenSize.Width : this.properties.ScreenSize.Height;

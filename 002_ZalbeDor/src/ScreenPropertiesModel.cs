@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.Drawing;
@@ -11,8 +12,8 @@ namespace ZalbeDor
 {
     /// <summary>
     /// Holds a screen's background colour, size and picture, which can instead be taken from a
-    /// parent screen named by BasedOn. While BasedOn names an existing screen, the getters read the
-    /// parent and the setters throw.
+    /// parent screen named by BasedOn. While BasedOn names an existing screen whose chain of parents
+    /// ends, the getters read the parent and the setters throw.
     /// </summary>
     [Serializable]
     public class ScreenPropertiesModel : BaseModel
@@ -263,11 +264,19 @@ namespace ZalbeDor
         }
 
         /// <summary>
-        /// True only when the name matches an existing screen.
+        /// True only when the name matches an existing screen whose chain of parents ends, so
+        /// screens based on each other count as having no parent.
         /// </summary>
         public bool IsValidBasedOn(string screenBasedOn)
         {
-            return (GetScreenModel(screenBasedOn) != null);
+            ArrayList screenModels = new ArrayList();
+            ScreenModel screenModel = GetScreenModel(screenBasedOn);
+            while (screenModel != null && !screenModels.Contains(screenModel))
+            {
+                screenModels.Add(screenModel);
+                screenModel = GetScreenModel(screenModel.ScreenProperties.basedOn);
+            }
+            return (screenModels.Count > 0 && screenModel == null);
         }
 
         #endregion

@@ -22,8 +22,7 @@ namespace ZalbeDor
         {
             using (IgnoringChangeManager icm = new IgnoringChangeManager(ChangeHistory.Instance))
             {
-                // A clone starts with no rich text; only the group part is copied.
-                richText = null;
+                richText = simpleTextModel.richText;
             }
         }
 

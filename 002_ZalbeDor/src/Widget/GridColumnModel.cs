@@ -261,12 +261,15 @@ namespace ZalbeDor.Widget
 			get { return image; }
 			set
 			{
-				// Each image side must be 0 to 1000 pixels. Assigning the same image again causes
-				// no change.
-				if (image != value && value != null)
+				// Each image side must be 0 to 1000 pixels; null clears the image. Assigning the same
+				// image again causes no change.
+				if (image != value)
 				{
-					ValidateRange("Image Height", 0, 1000, value.Height);
-					ValidateRange("Image Width", 0, 1000, value.Width);
+					if (value != null)
+					{
+						ValidateRange("Image Height", 0, 1000, value.Height);
+						ValidateRange("Image Width", 0, 1000, value.Width);
+					}
 					UpdateValue("Image", ref image, value);
 				}
 			}

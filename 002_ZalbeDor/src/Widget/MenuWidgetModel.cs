@@ -57,9 +57,10 @@ namespace ZalbeDor.Widget
 				this.highlightTextColor = SystemColors.HighlightText;
 				this.textColor = SystemColors.MenuText;
 				// A new Font is built from the family and point size, so the widget does not hold
-				// the system menu font object itself.
+				// the system menu font object itself, which is disposed.
 				Font tempFont = SystemInformation.MenuFont;
 				this.font = new Font(tempFont.FontFamily, tempFont.SizeInPoints);
+				tempFont.Dispose();
 				this.spacing = 10;
 				// Sample items are added before watching starts, so building them is not reported
 				// as a child change.

@@ -241,11 +241,21 @@ namespace ZalbeDor.Widget
     private void RemoveUnnecessaryChecksInGroup(IGroupable currentGroupable)
     {
       string group = currentGroupable.Group;
-      foreach (WidgetModel widgetModel in (IEnumerable) this)
+      try
       {
-        IGroupable groupable = widgetModel as IGroupable;
-        if (groupable != null && groupable.Group == group && (object) groupable != (object) currentGroupable)
-          groupable.Checked = false;
+        // The unchecks notify this collection as child changes, which the flag keeps out of
+        // OnThisModelChange.
+        this.ignoreChildModelChanges = true;
+        foreach (WidgetModel widgetModel in (IEnumerable) this)
+        {
+          IGroupable groupable = widgetModel as IGroupable;
+          if (groupable != null && groupable.Group == group && (object) groupable != (object) currentGroupable)
+            groupable.Checked = false;
+        }
+      }
+      finally
+      {
+        this.ignoreChildModelChanges = false;
       }
     }
 
