@@ -209,12 +209,26 @@ namespace Tests
             button.Text = "Next";
             button.JumpTo = target.Name;
             screen.WidgetModels.Add(button);
+            TabWidgetModel tab = new TabWidgetModel();
+            tab.Location = new Point(20, 60);
+            tab.Size = new Size(250, 40);
+            tab.TabItems[0].JumpTo = target.Name;
+            tab.FocusedTabIndex = 2; // scrolled to before the box was widened
+            screen.WidgetModels.Add(tab);
             SimulateFlowControl view = new SimulateFlowControl(screen, new ApplicationSettings(), Factory, Ui.GuiBuilder);
             Form form = Ui.Show(view);
 
             Button live = view.Controls[0].Controls.OfType<Button>().Single(b => b.Text == "Next");
             live.PerformClick();
+            Assert.Same(target, project.CurrentModel);
 
+            // All tabs fit, so the first drawn tab is the first one.
+            project.CurrentModel = screen;
+            MyFlowChart chart = (MyFlowChart)view.Controls[0];
+            chart.Refresh();
+            Point press = chart.DocToClient(new PointF(21, 61));
+            Raise(chart, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, press.X, press.Y, 0));
+            Raise(chart, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, press.X, press.Y, 0));
             Assert.Same(target, project.CurrentModel);
             form.Dispose();
         }

@@ -113,11 +113,15 @@ namespace Tests
         {
             ProjectModel project = Ui.Project();
             RequirementsControl control = new RequirementsControl(new ApplicationSettings(), Ui.GuiBuilder);
-            control.ProjectModel = project;
             Form form = Ui.Show(control);
             TreeControl tree = TreeOf(control);
             tree.Focus();
             Application.DoEvents();
+
+            // With no project loaded the tree's commands are off.
+            CommandManager.Instance.UpdateCommands();
+            Assert.False(CommandManager.Instance.Commands["Copy"].Enabled);
+            control.ProjectModel = project;
             SimpleTextModel overview = (SimpleTextModel)project[0];
             GroupModel screens = (GroupModel)project[1];
             ScreenModel screen1 = (ScreenModel)screens[0];
@@ -160,8 +164,9 @@ namespace Tests
             Assert.Equal("Screen 1 1", screens[1].Name);
             Assert.NotSame(screen1, screens[1]);
 
-            // Cut a section and paste it as a child of another.
+            // Cut a section and paste it, with its text, as a child of another.
             SimpleTextModel appendix = (SimpleTextModel)project[3];
+            sibling.RichText = @"{\rtf1 Terms text}";
             tree.SelectedNode = NodeFor(tree.Nodes, sibling);
             Ui.Answer(DialogResult.Yes);
             Ui.Run("Cut");
@@ -170,9 +175,14 @@ namespace Tests
             Ui.Answer(delegate(Form dialog) { ((PasteOptionsDialog)dialog).AcceptButton.PerformClick(); });
             Ui.Run("Paste");
             Assert.Equal("Terms", appendix[0].Name);
+            Assert.Equal(@"{\rtf1 Terms text}", ((SimpleTextModel)appendix[0]).RichText);
             Assert.NotNull(NodeFor(tree.Nodes, appendix[0]));
 
+            // Once disposed, the tree no longer follows the project.
             form.Dispose();
+            SimpleTextModel late = new SimpleTextModel("Late");
+            project.AddModel(appendix, late, true);
+            Assert.Null(NodeFor(tree.Nodes, late));
         }
     }
 }

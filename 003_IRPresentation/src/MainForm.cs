@@ -900,6 +900,9 @@ namespace IRPresentation
             if (UserWantsToCloseProject())
             {
                 LoadTutorial();
+                // The previous project's timer was stopped when it was closed.
+                timerBackUp.Enabled = true;
+                timerBackUp.Interval = applicationSettings.AutoBackUp * 60 * 1000;
             }
         }
 

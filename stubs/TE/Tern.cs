@@ -314,13 +314,13 @@ namespace SubSystems.TE
         // ---- lists ----
 
         /// <summary>
-        /// List state of a line's paragraph. As MyTern.UpdateListCommand reads it, "enumerated"
-        /// is true for a bullet list (type 23) and false for a numbered list (type 0).
+        /// List state of a line's paragraph: "enumerated" is true for a numbered list (type 0) and
+        /// false for a bullet list (type 23).
         /// </summary>
         public int TerGetBulletInfo(int unused, int line, out bool enumerated, out int type, out int start, out int style, out int textOffset)
         {
             int list = doc[Term(Pos(line, 0))].List;
-            enumerated = list == 1;
+            enumerated = list == 2;
             type = list == 1 ? 23 : 0;
             start = 1;
             style = 0;

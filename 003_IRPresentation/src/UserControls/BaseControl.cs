@@ -50,7 +50,7 @@ namespace IRPresentation.UserControls {
             get { return this.projectModel; }
             set { 
                 if (this.projectModel != value) {
-                    if (this.projectModelChangeHandler != null) {
+                    if (this.projectModel != null && this.projectModelChangeHandler != null) {
                         this.projectModel.RemoveModelChangeEventHandler(this.projectModelChangeHandler);
                     }
                     this.projectModel = value;
@@ -112,10 +112,13 @@ namespace IRPresentation.UserControls {
 
         protected override void Dispose(bool disposing) {
             if (disposing) {
-                // Only the settings handler is removed here; the project model handler stays
-                // registered until ProjectModel is set to another value.
+                // Both handlers are removed, so neither the settings nor the project model keeps
+                // calling back into a disposed control.
                 if (this.applicationSettingsChangeHandler != null) {
                     this.applicationSettings.RemoveModelChangeEventHandler(applicationSettingsChangeHandler);
+                }
+                if (this.projectModel != null && this.projectModelChangeHandler != null) {
+                    this.projectModel.RemoveModelChangeEventHandler(this.projectModelChangeHandler);
                 }
                 if (this.components != null) {
                     this.components.Dispose();

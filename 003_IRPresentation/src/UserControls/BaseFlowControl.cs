@@ -226,8 +226,10 @@ namespace IRPresentation.UserControls {
                 if (this.applicationSettingsChangeHandler != null) {
                     this.applicationSettings.RemoveModelChangeEventHandler(applicationSettingsChangeHandler);
                 }
-                foreach (BaseWidget widget in this.baseWidgets) {
-                    widget.Dispose();
+                if (this.baseWidgets != null) {
+                    foreach (BaseWidget widget in this.baseWidgets) {
+                        widget.Dispose();
+                    }
                 }
             }
             base.Dispose( disposing );
@@ -371,8 +373,8 @@ namespace IRPresentation.UserControls {
 #region EVENTS
         private void ScreenModel_OnModelChange(object model, EventArgs eventArgs) {
             bool focused = this.Focused;
-            // While the chart has focus the user is making the changes, and the model updates come
-            // from those edits, so the chart is not rebuilt under the user.
+            // Focused is this control's own focus, not its chart's, so edits made in the chart
+            // still rebuild it; drops, deletes, pastes and undos need that rebuild to show.
             if ((! focused) && (! this.ignoreScreenModelChange)) {
                 UpdateControlFromModel();
             }

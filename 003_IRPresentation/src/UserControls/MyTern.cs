@@ -81,12 +81,12 @@ namespace IRPresentation.UserControls
         public void SelectAll()
         {
             // Selects from line 0, column 0 to one past the last column of the final line, so the
-            // last character is included.
+            // last character is included. TerGetParam(1) is the line count.
             int maxLineNumber = TerGetParam(1);
             string dummy;
             int[] dummyArr;
             int maxColNumber = TerGetLine(maxLineNumber - 1, out dummy, out dummyArr);
-            Check(SelectTerText(0, 0, maxLineNumber, maxColNumber + 1, false));
+            Check(SelectTerText(0, 0, maxLineNumber - 1, maxColNumber + 1, false));
         }
 
         /// <summary>
@@ -119,12 +119,12 @@ namespace IRPresentation.UserControls
                 if (0 != ret && (-1) != ret)
                 {
                     // 23 stands for the bullet list and 0 for the numbered list, the same values
-                    // OnBulletList and OnNumberList pass.
-                    if (enumerated && listType == 23)
+                    // OnBulletList and OnNumberList pass; a numbered line is enumerated.
+                    if (!enumerated && listType == 23)
                     {
                         isChecked = true;
                     }
-                    else if (!enumerated && listType == 0)
+                    else if (enumerated && listType == 0)
                     {
                         isChecked = true;
                     }

@@ -448,6 +448,7 @@ namespace IRPresentation.UserControls
             // The project root can't be renamed; it is also excluded from cut, copy and delete in
             // OnCutCopyDeleteUpdate.
             return
+                ProjectModel != null &&
                 ProjectModel.CurrentModel != null &&
                 ProjectModel.CurrentModel != ProjectModel;
         }
@@ -484,6 +485,7 @@ namespace IRPresentation.UserControls
                     // paste goes in as a sibling without asking.
                     ret = false;
                 }
+                dlg.Dispose();
             }
 
             return ret;
@@ -499,6 +501,13 @@ namespace IRPresentation.UserControls
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                dragMoveDownCursor.Dispose();
+                dragCopyDownCursor.Dispose();
+                dragMoveRightCursor.Dispose();
+                dragCopyRightCursor.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -638,7 +647,7 @@ namespace IRPresentation.UserControls
         public void OnCutCopyDeleteUpdate(Command cmd)
         {
             // Enable/Disable button
-            cmd.Enabled = ProjectModel.CurrentModel != null && ProjectModel.CurrentModel != ProjectModel && !treeInEditMode;
+            cmd.Enabled = ProjectModel != null && ProjectModel.CurrentModel != null && ProjectModel.CurrentModel != ProjectModel && !treeInEditMode;
         }
 
         public void OnPaste(Command cmd)
@@ -703,7 +712,7 @@ namespace IRPresentation.UserControls
             }
 
             // Enable the command only when there is a current model
-            cmd.Enabled = (ProjectModel.CurrentModel == null) ? false : enabled;
+            cmd.Enabled = (ProjectModel == null || ProjectModel.CurrentModel == null) ? false : enabled;
 
         }
 

@@ -238,7 +238,10 @@ namespace IRPresentation.Widget
 			Font textFont = textfont;
 			// Disabled text is drawn in the host's shadow colour.
 			Color fontColor = isEnabled?textColor:controlHost.ShadowColor;
-			graphics.DrawString(text,textFont,new SolidBrush(fontColor),textRect,sf);
+			SolidBrush textBrush = new SolidBrush(fontColor);
+			graphics.DrawString(text,textFont,textBrush,textRect,sf);
+			textBrush.Dispose();
+			sf.Dispose();
 		}
 		private ButtonState CalculateButtonState(bool isChecked,bool isEnabled)
 		{
@@ -268,7 +271,9 @@ namespace IRPresentation.Widget
 			{
 				bitmap = pictureBox.Image as Bitmap;
 			}
-			if (bitmap == null)
+			// A captured bitmap is this paint's own and is disposed after drawing.
+			bool captured = (bitmap == null);
+			if (captured)
 			{
 				// Falls back to capturing the live control when there is no picture bitmap.
 				bitmap = new Bitmap(control.Width,control.Height);			
@@ -291,6 +296,10 @@ namespace IRPresentation.Widget
 			r.Width = dp[0].X - paintRect.Left;
 
 			graphics.DrawImage(bitmap,r);
+			if (captured)
+			{
+				bitmap.Dispose();
+			}
 		}		
 		#region Utility
 		private Bitmap CreateControlBitmap(Control control)
@@ -326,8 +335,8 @@ namespace IRPresentation.Widget
 				if (controlHost.Control.Visible)
 				{
 					// An FpSpread host is refreshed in place by reloading with makingPicture true,
-					// without the loading flag.
-					LoadRealControl(controlHost,true);
+					// under the loading flag.
+					SafeLoadRealControl(controlHost,true);
 				}
 				else
 				{

@@ -404,8 +404,8 @@ namespace IRPresentation.Widget
                 if (model.Type == GridColumnModel.ColumnType.VerticalRadiobutton && model.Multiline)
                 {
                     // Only multiline vertical radio columns count, and when there are several the
-                    // last one wins, not the tallest.
-                    verticalRadioButtonRowHeight = GetVerticalRadioButtonHeight(model);
+                    // tallest wins.
+                    verticalRadioButtonRowHeight = Math.Max(verticalRadioButtonRowHeight, GetVerticalRadioButtonHeight(model));
                 }
             }
 
@@ -450,6 +450,8 @@ namespace IRPresentation.Widget
 
             // Number of Items + 1 for the label.
             height = graphics.MeasureString(gridColumnModel.Text, gridWidgetModel.Font).Height * (gridColumnModel.Items.Length + 1);
+            graphics.Dispose();
+            bitmap.Dispose();
 
             return height;
         }

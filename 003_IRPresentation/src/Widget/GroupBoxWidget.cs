@@ -125,6 +125,7 @@ namespace IRPresentation.Widget
                 };
 
             graphics.DrawLines(pen, pts);
+            pen.Dispose();
             // The caption area is clamped to zero width and to the box height, so a tiny box draws
             // no text.
             RectangleF topRect = new RectangleF(rect.X + penOffset, rect.Y, Math.Max(rect.Width - penOffset * 2, 0), Math.Min(size.Height, rect.Height));

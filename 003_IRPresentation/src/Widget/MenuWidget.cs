@@ -122,13 +122,18 @@ namespace IRPresentation.Widget
 				if (menuItemIndex == selectedMenuItemIndex)
 				{
 					textColor = menuWidgetModel.HighlightTextColor;
-					graphics.FillRectangle(new Drawing.SolidBrush(menuWidgetModel.HighlightFillColor), lastMenuItemRect);
+					Drawing.SolidBrush highlightBrush = new Drawing.SolidBrush(menuWidgetModel.HighlightFillColor);
+					graphics.FillRectangle(highlightBrush, lastMenuItemRect);
+					highlightBrush.Dispose();
 				}
 
+				Drawing.SolidBrush textBrush = new Drawing.SolidBrush(textColor);
 				graphics.DrawString(text, menuWidgetModel.Font, 
-					new Drawing.SolidBrush(textColor), 
+					textBrush, 
 					lastMenuItemRect, 
 					stringFormat);
+				textBrush.Dispose();
+				stringFormat.Dispose();
 
 				menuItemIndex++;
 			}

@@ -107,6 +107,9 @@ namespace IRPresentation.Widget
 				Widget.TabItemModel tabItem = tabWidgetModel.TabItems[startingIndex - 1]; 
 				tabWidth = (int) Math.Ceiling((double)graphics.MeasureString(tabItem.Name , tabWidgetModel.Font).Width) + 
 					spacingBetweenTabs; 
+				// A tab that is not drawn keeps an empty rectangle, so the list stays in step with
+				// the tabs.
+				tabItemRects.Add(Rectangle.Empty);
                     
 				// A tab wider than the whole box is skipped and takes no space.
 				if( tabWidth < rect.Width)
@@ -116,7 +119,7 @@ namespace IRPresentation.Widget
 						// Stored relative to the box so they can be compared with click positions
 						// in box coordinates.
 						Rectangle itemRect = new Rectangle(xCordinate - (int)rect.X, yCordinate - (int)rect.Y, tabWidth, heightOfTabHeading);
-						tabItemRects.Add(itemRect);
+						tabItemRects[tabItemRects.Count - 1] = itemRect;
 						finishFlag = true;
 						if (tabWidgetModel.SelectedIndex == startingIndex )
 						{
@@ -174,9 +177,12 @@ namespace IRPresentation.Widget
 		{
 			Rectangle selectedTabPageRect = new Rectangle((int) rect.X, (int) rect.Y + heightOfTabHeading, 
 				(int) rect.Width, (int) rect.Height - heightOfTabHeading);
-			graphics.FillRectangle(new SolidBrush(tabWidgetModel.FillColor), selectedTabPageRect);
+			SolidBrush fillBrush = new SolidBrush(tabWidgetModel.FillColor);
+			graphics.FillRectangle(fillBrush, selectedTabPageRect);
+			fillBrush.Dispose();
 			Pen borderColour = new Pen(tabWidgetModel.FrameColor, 0.1f);
 			graphics.DrawRectangle(borderColour, selectedTabPageRect);
+			borderColour.Dispose();
 		}
 
 		private int GetHeight(Graphics graphics)
@@ -284,6 +290,7 @@ namespace IRPresentation.Widget
 			Pen borderColour = new Pen(tabWidgetModel.FrameColor, 0.1f);
 			graphics.DrawRectangle(borderColour, rightButton);
 			graphics.DrawRectangle(borderColour, leftButton);
+			borderColour.Dispose();
 		}
 
 		internal void DrawText(Graphics graphics, Widget.TabItemModel tabItem, Rectangle rect, Color textColor)
@@ -316,6 +323,7 @@ namespace IRPresentation.Widget
 			unselectedBackgroundBrush.Dispose();
 			Pen frame = new Pen(tabWidgetModel.FrameColor, 0.1f);
 			graphics.DrawRectangle(frame, unselectedRectangle);
+			frame.Dispose();
 		}
 
 		protected override void RefreshFromModel()
@@ -329,9 +337,9 @@ namespace IRPresentation.Widget
 			if (tabWidgetModel.TabItems.Count > 0 && ChartObject == e.Box &&
 				Interaction == InteractionEnum.Simulate)
 			{
-				// Drawn rectangles begin at the focused tab, so matching starts at its 0-based
+				// Drawn rectangles begin at the starting tab, so matching starts at its 0-based
 				// index.
-				int index = tabWidgetModel.FocusedTabIndex - 1; 
+				int index = GetStartingIndex() - 1; 
 				// A scroll-button click only moves the focused tab and does not jump to a screen.
 				if(!ScrollButtonClick(e))
 				{

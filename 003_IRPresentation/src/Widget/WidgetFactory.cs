@@ -132,6 +132,7 @@ namespace IRPresentation.Widget
                 AdjustImageColors(imageAttributes, dstN, graphics, image);
                 AdjustImageColors(imageAttributes, srcN, graphics, image);
                 
+                imageAttributes.Dispose();
                 graphics.Dispose();
                 // Reading Images[counter] yields a bitmap separate from the one the list stores,
                 // so the drawn result has to be stored back.
